@@ -1,6 +1,10 @@
 using System;
+using System.Data;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -23,6 +27,77 @@ namespace DaldeLio.Tests {
       DBConnection db = NewDb();
       Assert.Equal(0, db.Login("admin", "admin"));
       Assert.Equal(-1, db.Login("admin", "wrong"));
+    }
+
+    [Fact]
+    public void Trucks() {
+      Thread.CurrentThread.CurrentCulture = new CultureInfo("zh-CN");
+      DBConnection db = NewDb();
+      Assert.Equal(1, db.AddTruck("京A12345", "中石化运输", "北京路1号"));
+      Assert.Equal(1, db.AddTruck("B22222", "Co2", "Road 2"));
+      Assert.Equal(0, db.AddTruck("京A12345", "Other", "X"));
+      Assert.Equal(1, db.UpdateTruck("京A12345", "Co3", "Road 3"));
+      Truck t = db.GetATruck("京A12345");
+      Assert.Equal("Co3", t.TruckCompany);
+      Assert.Equal(DateTime.Today, DateTime.Parse(t.Date).Date);
+      Assert.Equal(1, db.DelTruck("京A12345"));
+      Assert.Equal(new object[] { "B22222" }, db.GetAllTruck().AsEnumerable().Select(r => r["TNo"]));
+    }
+
+    [Fact]
+    public void Drivers() {
+      DBConnection db = NewDb();
+      Assert.Equal(1, db.AddDriver("D001", "张三", "A1", "2030-01-01", "Road 9", "2024-05-01"));
+      Assert.Equal(1, db.AddDriver("D002", "Li", "B2", "2031-02-02", "Road 8", "2025-06-01"));
+      Assert.Equal(0, db.AddDriver("D001", "Wang", "A1", "2030-01-01", "Road 7", "2024-05-01"));
+      Assert.Equal(1, db.UpdateDriver("D001", "Wang", "B1", "2032-03-03", "Road 7", "2026-01-01"));
+      Driver d = db.GetADriver("D001");
+      Assert.Equal(new[] { "Wang", "B1", "2032-03-03", "Road 7", "2026-01-01" },
+        new[] { d.DriverName, d.DriverType, d.DriverValid, d.DriverAddr, d.DriverDate });
+      Assert.Equal(1, db.DelDriver("D001"));
+      Assert.Equal(new object[] { "D002" }, db.GetAllDriver().AsEnumerable().Select(r => r["DNo"]));
+    }
+
+    [Fact]
+    public void Accounts() {
+      DBConnection db = NewDb();
+      Assert.Equal(1, db.AddUser("op1", "pw1"));
+      Assert.Equal(1, db.Login("op1", "pw1"));
+      Assert.Equal(new object[] { "op1" }, db.GetAllUser(1, "op1").AsEnumerable().Select(r => r[0]));
+      Assert.Equal(2, db.GetAllUser(0, "admin").Rows.Count);
+      db.UpdateUser("op1", "new");
+      Assert.Equal(-1, db.Login("op1", "pw1"));
+      Assert.Equal(1, db.Login("op1", "new"));
+      db.DelUser("op1");
+      Assert.Equal(-1, db.Login("op1", "new"));
+    }
+
+    [Fact]
+    public void Settings() {
+      DBConnection db = NewDb();
+      db.UpdateParamValue("CardKey", "A1B2C3D4E5F6");
+      db.UpdateParamValue("Sector", 3);
+      Assert.Equal("A1B2C3D4E5F6", db.GetParamValue("CardKey", "FFFFFFFFFFFF"));
+      Assert.Equal(3, db.GetParamValue("Sector", 1));
+      Assert.Equal("x", db.GetParamValue("NoSuch", "x"));
+      Assert.Equal(7, db.GetParamValue("NoSuch", 7));
+    }
+
+    [Fact]
+    public void CardFields() {
+      DBConnection db = NewDb();
+      FieldProp fp = db.lstField.Find(u => u.FieldName == "TAddr");
+      fp.FieldText = "地址";
+      fp.SaveCard = true;
+      fp.BlockBegin = "9";
+      fp.BlockNums = "1";
+      fp.ByteBegin = "2";
+      fp.ByteNums = "14";
+      Assert.Equal(1, db.UpdateField(fp));
+      FieldProp fp2 = new DBConnection().lstField.Find(u => u.FieldName == "TAddr");
+      Assert.Equal(new object[] { "地址", true, "9", "1", "2", "14" },
+        new object[] { fp2.FieldText, fp2.SaveCard, fp2.BlockBegin, fp2.BlockNums, fp2.ByteBegin, fp2.ByteNums });
+      Assert.Equal("地址", db.GetFieldText("taddr"));
     }
   }
 }
