@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -9,11 +10,18 @@ namespace DaldeLio {
     TabControl tabMain = new TabControl();
     string UserName = "";
     int UserLevel = -1;
-    DataGridView dgvTruck = Grid(), dgvDriver = Grid(), dgvUser = Grid();
+    DataGridView dgvTruck = Grid(), dgvDriver = Grid(), dgvUser = Grid(), dgvBack = Grid(), dgvRecord = Grid();
     DataGridView dgvField = new DataGridView { AllowUserToAddRows = false };
     TextBox[] tbTruck = Boxes(3), tbDriver = Boxes(6), tbUser = Boxes(2);
     TextBox tbKey = new TextBox { MaxLength = 12 };
     NumericUpDown nudSector = new NumericUpDown { Minimum = 1, Maximum = 15 };
+    ComboBox cbTruck = new ComboBox { DisplayMember = "TNo" }, cbDriver = new ComboBox { DisplayMember = "DNo" };
+    NumericUpDown nudPos = new NumericUpDown { Maximum = 65535, Value = 1, Width = 80 };
+    NumericUpDown nudCode = new NumericUpDown { Maximum = 65535, Value = 1, Width = 80 };
+    NumericUpDown nudNums = new NumericUpDown { Maximum = uint.MaxValue, Value = 1, Width = 100 };
+    TextBox tbOrder = new TextBox { Width = 120 };
+    DateTimePicker dtpFrom = new DateTimePicker { Format = DateTimePickerFormat.Short, Width = 110 };
+    DateTimePicker dtpTo = new DateTimePicker { Format = DateTimePickerFormat.Short, Width = 110 };
 
     public FrmMain() {
       Text = "油库发卡管理";
@@ -35,6 +43,14 @@ namespace DaldeLio {
     }
 
     private void AddTabs() {
+      AddTab("发卡", null, () => {
+        cbTruck.DataSource = db.GetAllTruck();
+        cbDriver.DataSource = db.GetAllDriver();
+      }, "车牌号,机长证号,径向定位点,油品代号,已装数量,装运单号", new Control[] { cbTruck, cbDriver, nudPos, nudCode, nudNums, tbOrder },
+        Btn("发卡", IssueCard));
+      AddTab("退卡", dgvBack, () => dgvBack.DataSource = db.GetRecordNotCompleted(), "", new Control[0], Btn("退卡", BackCard));
+      AddTab("记录", dgvRecord, () => dgvRecord.DataSource = db.GetAllRecord(dtpFrom.Value, dtpTo.Value), "从,到",
+        new Control[] { dtpFrom, dtpTo }, Btn("查询", null));
       AddTab("车辆", dgvTruck, () => dgvTruck.DataSource = db.GetAllTruck(), "车牌号,承运单位,单位地址", tbTruck,
         Btn("添加", (s, e) => {
           if (db.AddTruck(tbTruck[0].Text, tbTruck[1].Text, tbTruck[2].Text) == 0) {
@@ -80,6 +96,63 @@ namespace DaldeLio {
         }));
     }
 
+    // 发卡：读卡号，未退的卡不发；车辆、司机的字段取自数据库，写卡成功才保存记录
+    private void IssueCard(object sender, EventArgs e) {
+      string sCardNo = rc.OnlyGetCardNo();
+      if (sCardNo == "") {
+        MessageBox.Show("读卡器上没有卡");
+        return;
+      }
+      if (db.CardValidInNotComplete(sCardNo)) {
+        MessageBox.Show("此卡还没有退卡");
+        return;
+      }
+      CardRecord cr = new CardRecord(db.CardMaxTodayNo());
+      cr.ID = db.CardMaxRecordID();
+      cr.TruckNo = cbTruck.Text;
+      Truck t = db.GetATruck(cr.TruckNo);
+      if (t.TruckNo != null) {
+        cr.TruckCompany = t.TruckCompany;
+        cr.TruckAddr = t.TruckAddr;
+        cr.Date = t.Date;
+      }
+      cr.DriverNo = cbDriver.Text;
+      Driver d = db.GetADriver(cr.DriverNo);
+      if (d.DriverNo != null) {
+        cr.DriverName = d.DriverName;
+        cr.DriverAddr = d.DriverAddr;
+        cr.DriverValid = d.DriverValid;
+        cr.DriverType = d.DriverType;
+        cr.DriverAddTime = d.DriverDate; // 字段 dnewdate 读的是 DriverAddTime
+      }
+      cr.Pos = (int)nudPos.Value;
+      cr.Oilcode = (int)nudCode.Value;
+      cr.Nums = (uint)nudNums.Value;
+      cr.OrderNo = tbOrder.Text;
+      cr.CardNo = sCardNo;
+      cr.User = UserName;
+      if (!rc.CreateNewCard(cr, db.lstField.Where(u => u.SaveCard).ToArray())) {
+        MessageBox.Show("写卡失败");
+        return;
+      }
+      db.AddRecord(cr);
+      rc.OilData = new stOil { Date = cr.PushTime, Code = cr.Oilcode, Pos = cr.Pos, No = cr.TodayNo, Nums = cr.Nums };
+      MessageBox.Show("发卡成功，入库码：" + rc.OilData.GetEntryCodeString());
+    }
+
+    // 退卡：找到读卡器上这张卡未退的记录
+    private void BackCard(object sender, EventArgs e) {
+      string sCardNo = rc.OnlyGetCardNo();
+      DataRow row = db.GetRecordNotCompleted().AsEnumerable().FirstOrDefault(r => r[db.GetFieldText("CardNo")].ToString() == sCardNo);
+      if (sCardNo == "") {
+        MessageBox.Show("读卡器上没有卡");
+      } else if (row == null) {
+        MessageBox.Show("此卡没有未退的记录");
+      } else {
+        db.BackCard(row.Field<int>("ID"), sCardNo);
+      }
+    }
+
     private static DataGridView Grid() {
       return new DataGridView { ReadOnly = true, AllowUserToAddRows = false, SelectionMode = DataGridViewSelectionMode.FullRowSelect };
     }
@@ -101,8 +174,10 @@ namespace DaldeLio {
       FlowLayoutPanel pnl = new FlowLayoutPanel { Dock = dgv == null ? DockStyle.Fill : DockStyle.Bottom, Height = 70 };
       string[] sLabel = sLabels.Split(',');
       for (int i = 0; i < ctls.Length; i++) {
-        pnl.Controls.Add(new Label { Text = sLabel[i], AutoSize = true, Margin = new Padding(8, 6, 0, 0) });
-        pnl.Controls.Add(ctls[i]);
+        FlowLayoutPanel pair = new FlowLayoutPanel { AutoSize = true, WrapContents = false };
+        pair.Controls.Add(new Label { Text = sLabel[i], AutoSize = true, Margin = new Padding(8, 6, 0, 0) });
+        pair.Controls.Add(ctls[i]);
+        pnl.Controls.Add(pair);
       }
       foreach (Button btn in btns) {
         btn.Click += (s, e) => read();

@@ -99,5 +99,84 @@ namespace DaldeLio.Tests {
         new object[] { fp2.FieldText, fp2.SaveCard, fp2.BlockBegin, fp2.BlockNums, fp2.ByteBegin, fp2.ByteNums });
       Assert.Equal("地址", db.GetFieldText("taddr"));
     }
+
+    // puts the card on the reader and issues it as the main window does
+    static CardRecord Issue(DBConnection db, ReadCard rc, string sUid) {
+      File.WriteAllText("card.txt", sUid);
+      CardRecord cr = new CardRecord(db.CardMaxTodayNo()) {
+        ID = db.CardMaxRecordID(), TruckNo = "京A12345", DriverNo = "D001", Pos = 3, Oilcode = 12, Nums = 5000,
+        OrderNo = "SO-001", CardNo = rc.OnlyGetCardNo(), User = "admin"
+      };
+      Assert.True(rc.CreateNewCard(cr, db.lstField.Where(u => u.SaveCard).ToArray()));
+      Assert.Equal(1, db.AddRecord(cr));
+      return cr;
+    }
+
+    [Fact]
+    public void IssueCard() {
+      DBConnection db = NewDb();
+      ReadCard rc = new ReadCard();
+      CardRecord cr = Issue(db, rc, "1A2B3C4D");
+      Assert.Equal("1A2B3C4D", cr.CardNo);
+      byte[] bCard = File.ReadAllBytes("1A2B3C4D.card");
+      foreach (FieldProp fp in db.lstField.Where(u => u.SaveCard)) {
+        int iNums = Convert.ToInt32(fp.ByteNums);
+        Assert.Equal(cr.GetBytes(fp.FieldName, iNums), bCard.Skip(Convert.ToInt32(fp.BlockBegin) * 16 + Convert.ToInt32(fp.ByteBegin)).Take(iNums));
+      }
+      Assert.Equal(new byte[] { 0, 0, 0x13, 0x88 }, bCard.Skip(4 * 16 + 42).Take(4));
+      Assert.True(db.CardValidInNotComplete("1A2B3C4D"));
+      Assert.Equal(cr.TodayNo + 1, db.CardMaxTodayNo());
+      Assert.Equal(cr.ID + 1, db.CardMaxRecordID());
+      File.Delete("card.txt");
+      Assert.Equal("", rc.OnlyGetCardNo());
+      Assert.False(rc.CreateNewCard(cr, db.lstField.Where(u => u.SaveCard).ToArray()));
+    }
+
+    [Fact]
+    public void CardKey() {
+      DBConnection db = NewDb();
+      ReadCard rcOld = new ReadCard(), rcNew = new ReadCard();
+      FieldProp[] fp = db.lstField.Where(u => u.SaveCard).ToArray();
+      File.WriteAllText("card.txt", "1A2B3C4D");
+      Assert.True(rcOld.CreateNewCard(new CardRecord(1), fp));
+      rcNew.UpdateKey("A1B2C3D4E5F6");
+      Assert.True(rcNew.CreateNewCard(new CardRecord(2), fp));
+      Assert.Equal(new byte[] { 0xA1, 0xB2, 0xC3, 0xD4, 0xE5, 0xF6 }, File.ReadAllBytes("1A2B3C4D.card").Skip(7 * 16).Take(6));
+      Assert.True(rcNew.CreateNewCard(new CardRecord(3), fp));
+      Assert.False(rcOld.CreateNewCard(new CardRecord(4), fp));
+    }
+
+    [Fact]
+    public void TakeBack() {
+      DBConnection db = NewDb();
+      ReadCard rc = new ReadCard();
+      CardRecord cr = Issue(db, rc, "1A2B3C4D");
+      Assert.Equal(1, db.GetRecordNotCompleted().Rows.Count);
+      Assert.Equal(0, db.BackCard(cr.ID, "FFFFFFFF"));
+      Assert.Equal(1, db.BackCard(cr.ID, "1A2B3C4D"));
+      Assert.Equal(0, db.GetRecordNotCompleted().Rows.Count);
+      Assert.False(db.CardValidInNotComplete("1A2B3C4D"));
+      Issue(db, rc, "1A2B3C4D");
+    }
+
+    [Fact]
+    public void Records() {
+      DBConnection db = NewDb();
+      db.AddTruck("京A12345", "中石化运输", "北京路1号");
+      db.AddDriver("D001", "张三", "A1", "2030-01-01", "Road 9", "2024-05-01");
+      Issue(db, new ReadCard(), "1A2B3C4D");
+      DataTable dt = db.GetAllRecord(DateTime.Today, DateTime.Today);
+      Assert.Equal(1, dt.Rows.Count);
+      Assert.Equal(new object[] { "京A12345", "中石化运输", "张三", "1A2B3C4D" },
+        new[] { "TNo", "TCompany", "DName", "CardNo" }.Select(u => dt.Rows[0][db.GetFieldText(u)]));
+      Assert.Equal(0, db.GetAllRecord(DateTime.Today.AddDays(-7), DateTime.Today.AddDays(-1)).Rows.Count);
+    }
+
+    [Fact]
+    public void EntryCode() {
+      stOil oil = new stOil { Date = new DateTime(2026, 12, 11), Code = 0x0102, Pos = 3, No = 0x0405, Nums = 0x06070809 };
+      Assert.Equal(new byte[] { 0x20, 0x26, 0x12, 0x11, 1, 2, 0, 3, 4, 5, 6, 7, 8, 9, 0, 0 }, oil.GetEntryCode());
+      Assert.Equal("20261211" + "258" + "03" + "1029", oil.GetEntryCodeString());
+    }
   }
 }
