@@ -167,7 +167,7 @@ namespace DaldeLio {
       return btn;
     }
 
-    // 一个标签页：上面是表格（可无），下面是输入框和按钮；进入标签页和每次按钮之后都重读一遍，
+    // 一个标签页：上面是表格（可无），下面是输入框和按钮；进入标签页时读一遍，有表格的每次按钮之后再读，
     // 表头用字段的显示名称；点表格的一行，按列的顺序填文本框
     private void AddTab(string sTitle, DataGridView dgv, Action read, string sLabels, Control[] ctls, params Button[] btns) {
       TabPage tp = new TabPage(sTitle);
@@ -179,11 +179,11 @@ namespace DaldeLio {
         pair.Controls.Add(ctls[i]);
         pnl.Controls.Add(pair);
       }
-      foreach (Button btn in btns) {
-        btn.Click += (s, e) => read();
-        pnl.Controls.Add(btn);
-      }
+      pnl.Controls.AddRange(btns);
       if (dgv != null) {
+        foreach (Button btn in btns) {
+          btn.Click += (s, e) => read();
+        }
         read += () => {
           foreach (DataGridViewColumn col in dgv.Columns) {
             col.HeaderText = db.GetFieldText(col.HeaderText);
