@@ -218,7 +218,7 @@ namespace DaldeLio
             DataTable dtall = GetQuery(sSql, ParamName);
             if (dtall.Rows.Count == 0) return defaultValue;
             string value = dtall.Rows[0][0].ToString();
-            if (value == null) return 0;
+            if (string.IsNullOrEmpty(value)) return 0;
             return Convert.ToInt32(value);
         }
 

@@ -14,7 +14,7 @@ namespace DaldeLio {
     DataGridView dgvField = new DataGridView { AllowUserToAddRows = false };
     TextBox[] tbTruck = Boxes(3), tbDriver = Boxes(6), tbUser = Boxes(2);
     TextBox tbKey = new TextBox { MaxLength = 12 };
-    NumericUpDown nudSector = new NumericUpDown { Minimum = 1, Maximum = 15 };
+    NumericUpDown nudSector = new NumericUpDown { Minimum = 0, Maximum = 15 };
     ComboBox cbTruck = new ComboBox { DisplayMember = "TNo" }, cbDriver = new ComboBox { DisplayMember = "DNo" };
     NumericUpDown nudPos = new NumericUpDown { Maximum = 65535, Value = 1, Width = 80 };
     NumericUpDown nudCode = new NumericUpDown { Maximum = 65535, Value = 1, Width = 80 };

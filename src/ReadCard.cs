@@ -225,6 +225,7 @@ namespace DaldeLio {
       }
       sCardNo = RequestCardNo();
       if (sCardNo == "") {
+        DisConnectYOWOReader();
         return false;
       }
 

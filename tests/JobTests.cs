@@ -81,6 +81,8 @@ namespace DaldeLio.Tests {
       Assert.Equal(3, db.GetParamValue("Sector", 1));
       Assert.Equal("x", db.GetParamValue("NoSuch", "x"));
       Assert.Equal(7, db.GetParamValue("NoSuch", 7));
+      Process.Start(new ProcessStartInfo("sqlite3", "Data.mdb \"update YW_Param set ParamValueInt=NULL where ParamName='Sector'\"") { UseShellExecute = false }).WaitForExit();
+      Assert.Equal(0, db.GetParamValue("Sector", 1));
     }
 
     [Fact]
