@@ -165,16 +165,16 @@ namespace DaldeLio
             return ExeCmd(sSql, TruckNo);
         }
         #endregion
-        #region 增删改查全部Dirver的方法
+        #region 增删改查全部Driver的方法
         public DataTable GetAllDriver()
         {
             return GetQuery("Select  * from YW_D");
         }
 
-        public Driver GetADriver(string DiverNo)
+        public Driver GetADriver(string DriverNo)
         {
             Driver tResult = new Driver();
-            DataTable dtall = GetQuery("Select * From YW_D where DNo=?", DiverNo);
+            DataTable dtall = GetQuery("Select * From YW_D where DNo=?", DriverNo);
             if (dtall.Rows.Count > 0)
             {
                 tResult.DriverNo = dtall.Rows[0].Field<string>("DNo");
@@ -188,20 +188,20 @@ namespace DaldeLio
             return tResult;
         }
 
-        public int AddDriver(string DriverNo, string DriverName, string Drivertype, string DriverValid, string DriverAddr, string DriverNewDate)
+        public int AddDriver(string DriverNo, string DriverName, string DriverType, string DriverValid, string DriverAddr, string DriverNewDate)
         {
             if (GetTheFirstValue("select count(*) from YW_D where DNo=?", DriverNo) == 0)
             {
                 string sSql = "Insert into YW_D Values(?,?,?,?,?,?,'" + System.DateTime.Now.ToString() + "')";
-                return ExeCmd(sSql, DriverNo, DriverName, Drivertype, DriverValid, DriverAddr, DriverNewDate);
+                return ExeCmd(sSql, DriverNo, DriverName, DriverType, DriverValid, DriverAddr, DriverNewDate);
             }
             return 0;
         }
 
-        public int UpdateDriver(string DriverNo, string DriverName, string Drivertype, string DriverValid, string DriverAddr, string DriverNewDate)
+        public int UpdateDriver(string DriverNo, string DriverName, string DriverType, string DriverValid, string DriverAddr, string DriverNewDate)
         {
             string sSql = "Update  YW_D set DName=?,Dtype=?,DValid=?,DNewDate=?,DAddr=? where DNo=?";
-            return ExeCmd(sSql, DriverName, Drivertype, DriverValid, DriverNewDate, DriverAddr, DriverNo);
+            return ExeCmd(sSql, DriverName, DriverType, DriverValid, DriverNewDate, DriverAddr, DriverNo);
         }
 
         public int DelDriver(string DriverNo)
