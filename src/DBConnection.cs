@@ -307,8 +307,7 @@ namespace DaldeLio
                 ",  User as " + GetFieldText("User") 
                 + "  from YW_Record as a left join YW_T as b on a.TNo=b.TNo " + 
                 " where PushTime>=#" + dt1.ToString("yyyy-MM-dd 00:00:00") + "# and PushTime<=#" + dt2.ToString("yyyy-MM-dd 23:59:59") + "#) as d Left join YW_D as c on d."+GetFieldText("DNo")+"= c.DNo";
-            DataTable dt = GetQuery(sSql);
-            return dt;
+            return GetQuery(sSql);
         }
 
         public DataTable GetRecordNotCompleted()
@@ -319,14 +318,12 @@ namespace DaldeLio
                 ",  Returned as " + GetFieldText("Returned") + ",  PushTime as " + GetFieldText("PushTime") + ",  ReturnTime as " + GetFieldText("ReturnTime") +
                 ",  User as " + GetFieldText("User") 
                 + "  from YW_Record where Returned=0";
-            DataTable dt = GetQuery(sSql);
-            return dt;
+            return GetQuery(sSql);
         }
 
         public bool CardValidInNotComplete(string CardNo)
         {
-           int value= GetTheFirstValue("Select count(*) from YW_Record where Returned=0 and CardNo =?", CardNo);
-           return (value > 0);
+           return GetTheFirstValue("Select count(*) from YW_Record where Returned=0 and CardNo =?", CardNo) > 0;
         }
 
         public int CardMaxTodayNo()

@@ -11,8 +11,7 @@ namespace DaldeLio {
 
     public byte[] GetEntryCode() {
       byte[] bBuf = new byte[16];
-      byte[] dt;
-      dt = ReadCard.GetBCD(this.Date);
+      byte[] dt = ReadCard.GetBCD(this.Date);
       Array.Copy(dt, bBuf, dt.Length);
       bBuf[4] = (byte)((this.Code >> 8) & 0xff);
       bBuf[5] = (byte)(this.Code & 0xff);
@@ -28,8 +27,7 @@ namespace DaldeLio {
     }
 
     public string GetEntryCodeString() {
-      string sRet = "";
-      sRet = Date.ToString("yyyyMMdd");
+      string sRet = Date.ToString("yyyyMMdd");
       sRet += Code.ToString("D2");
       sRet += Pos.ToString("D2");
       sRet += No.ToString("D2");
@@ -78,9 +76,7 @@ namespace DaldeLio {
     }
 
     private static bool ConnectYOWOReader() {
-      int bRet;
-      bRet = YOWORFID.RFIDReader.YW_USBHIDInitial();
-      return bRet > 0;
+      return YOWORFID.RFIDReader.YW_USBHIDInitial() > 0;
     }
 
     private static void DisConnectYOWOReader() {
@@ -154,9 +150,7 @@ namespace DaldeLio {
     //Each sector has 4 blocks.
     //  Block0 Block1 Block2 Sector Trailer 
     private int GetKeyBlock(int BlockID) {
-      int h;
-      h = BlockID / 4;
-      return h * 4 + 3;
+      return BlockID / 4 * 4 + 3;
     }
 
     public bool WriteMultiBlock(byte[] data, int BlockBegin, int BlockNums) {
@@ -238,8 +232,7 @@ namespace DaldeLio {
           iByteBegin = Convert.ToInt32(cfp.ByteBegin);
           iByteNums = Convert.ToInt32(cfp.ByteNums);
           iBlockNums = Math.Max(iBlockNums, Convert.ToInt32(cfp.BlockNums));
-          byte[] srcData = new byte[iByteNums];
-          srcData = cr.GetBytes(cfp.FieldName, iByteNums);
+          byte[] srcData = cr.GetBytes(cfp.FieldName, iByteNums);
           Array.Copy(srcData, 0, data, iByteBegin, iByteNums);
         }
         if (!WriteMultiBlock(data, iBlock, iBlockNums)) {
