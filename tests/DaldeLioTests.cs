@@ -10,7 +10,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace DaldeLio.Tests {
-  public class JobTests {
+  public class DaldeLioTests {
     // a fresh Data.mdb made from src/Data.sql as the build makes it, and no card on the reader
     static DBConnection NewDb() {
       foreach (string f in Directory.GetFiles(".", "*.card")) {
